@@ -18,7 +18,7 @@ internal class MemoryBankCommand : LptScriptBase
 		return new List<ushort>() {(ushort) BitmaskHelper.bp(5)};
 	}
 
-	protected override void ReadLastExecution(NetworkNode node)
+	protected override void ReadFromDevice(NetworkNode node)
 	{
 		ReadMemoryBank((ushort) BitmaskHelper.bp(5), (byte) BitmaskHelper.bp(4), (byte) BitmaskHelper.bp(1), ProcessMessage, node);
 	}
@@ -33,7 +33,7 @@ internal class MemoryBankCommand : LptScriptBase
 		LockMemoryBank((ushort) BitmaskHelper.bp(5), node);
 	}
 
-	protected override void AddLptRow(CommunicationMessage message)
+	protected override void ProcessMessage(CommunicationMessage message)
 	{
 		var table = FeatureData[Utility.FeatureSet.Lpt.Values].Rows;
 		var row = new object[BitmaskHelper.bp(1)];

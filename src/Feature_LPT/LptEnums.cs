@@ -1,0 +1,16 @@
+namespace FeatureLpt
+{
+	public enum LptExecutionState : byte
+	{
+		STOPPED,
+		RUNNING,
+	}
+
+	public enum LptTestResult : byte
+	{
+		UNEXECUTED,
+		FAILED,
+		PASSED,
+		RUNNING,
+	}
+}
