@@ -68,7 +68,7 @@ namespace FeatureLpt
 			LptViewModelData castedModel = model as LptViewModelData;
 
 			if (castedModel == null)
-				throw new ArgumentException(Strings.ArgumentMismatchMessage);
+				throw new ArgumentException(Strings.Copy_Argument_Exception);
 
 			AvailableTestId = castedModel.AvailableTestId;
 

@@ -11,8 +11,8 @@ namespace FeatureLpt
 			{
 				var dict = new Dictionary<byte, string>()
 				{
-					{ (byte) LptExecutionState.STOPPED, Strings.ExecutionStateLabelFirst},
-					{ (byte) LptExecutionState.RUNNING, Strings.ExecutionStateLabelSecond},
+					{ (byte) LptExecutionState.STOPPED, Strings.ExecutionState_STOPPED},
+					{ (byte) LptExecutionState.RUNNING, Strings.ExecutionState_RUNNING},
 				};
 				return dict;
 			}
@@ -24,10 +24,10 @@ namespace FeatureLpt
 			{
 				var dict = new Dictionary<byte, string>()
 				{
-					{ (byte) LptTestResult.UNEXECUTED, Strings.TestResultLabelFirst},
-					{ (byte) LptTestResult.FAILED, Strings.TestResultLabelSecond},
-					{ (byte) LptTestResult.PASSED, Strings.TestResultLabelThird},
-					{ (byte) LptTestResult.RUNNING, Strings.TestResultLabelFourth},
+					{ (byte) LptTestResult.UNEXECUTED, Strings.TestResult_UNEXECUTED},
+					{ (byte) LptTestResult.FAILED, Strings.TestResult_FAILED},
+					{ (byte) LptTestResult.PASSED, Strings.TestResult_PASSED},
+					{ (byte) LptTestResult.RUNNING, Strings.TestResult_RUNNING},
 				};
 				return dict;
 			}

@@ -278,7 +278,7 @@ internal static class ViewModelChecker
                     || (viewModel.AvailableTestId.Contains(viewModel.TestId.Value) == false)))
         {
             {
-                viewModel.TestId.StatusMessage = FeatureLpt.Strings.ReserveLabel;
+                viewModel.TestId.StatusMessage = FeatureLpt.Strings.L1_L2_Validator_Form_not_found;
             }
             {
                 viewModel.TestId.Status  = FeatureGenerics.ViewModel.ParameterStatus.Broken;
@@ -290,7 +290,7 @@ internal static class ViewModelChecker
     {
         if ((viewModel.AvailableTestId.Any() == false))
         {
-            viewModel.TestId.StatusMessage = FeatureLpt.Strings.ReserveLabel;
+            viewModel.TestId.StatusMessage = FeatureLpt.Strings.L1_L2_Validator_Form_not_found;
             viewModel.TestId.Status = FeatureGenerics.ViewModel.ParameterStatus.Broken;
         }
         else if ((viewModel.AvailableTestId.Contains(viewModel.TestId.Value) == false))

@@ -22,7 +22,7 @@ namespace FeatureLpt {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceLookup {
+        internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("FeatureLpt.Strings", typeof(Strings).Assembly);
@@ -37,7 +37,7 @@ namespace FeatureLpt {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo ResourceCulture {
+        internal static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
@@ -46,51 +46,51 @@ namespace FeatureLpt {
             }
         }
         
-        internal static string ArgumentMismatchMessage {
+        internal static string Copy_Argument_Exception {
             get {
-                return ResourceLookup.GetString("Copy_Argument_Exception", resourceCulture);
+                return ResourceManager.GetString("Copy_Argument_Exception", resourceCulture);
             }
         }
         
-        internal static string ExecutionStateLabelFirst {
+        internal static string ExecutionState_STOPPED {
             get {
-                return ResourceLookup.GetString("ExecutionState_STOPPED", resourceCulture);
+                return ResourceManager.GetString("ExecutionState_STOPPED", resourceCulture);
             }
         }
         
-        internal static string ExecutionStateLabelSecond {
+        internal static string ExecutionState_RUNNING {
             get {
-                return ResourceLookup.GetString("ExecutionState_RUNNING", resourceCulture);
+                return ResourceManager.GetString("ExecutionState_RUNNING", resourceCulture);
             }
         }
         
-        internal static string ReserveLabel {
+        internal static string L1_L2_Validator_Form_not_found {
             get {
-                return ResourceLookup.GetString("L1_L2_Validator_Form_not_found", resourceCulture);
+                return ResourceManager.GetString("L1_L2_Validator_Form_not_found", resourceCulture);
             }
         }
         
-        internal static string TestResultLabelThird {
+        internal static string TestResult_PASSED {
             get {
-                return ResourceLookup.GetString("TestResult_PASSED", resourceCulture);
+                return ResourceManager.GetString("TestResult_PASSED", resourceCulture);
             }
         }
         
-        internal static string TestResultLabelFirst {
+        internal static string TestResult_UNEXECUTED {
             get {
-                return ResourceLookup.GetString("TestResult_UNEXECUTED", resourceCulture);
+                return ResourceManager.GetString("TestResult_UNEXECUTED", resourceCulture);
             }
         }
         
-        internal static string TestResultLabelSecond {
+        internal static string TestResult_FAILED {
             get {
-                return ResourceLookup.GetString("TestResult_FAILED", resourceCulture);
+                return ResourceManager.GetString("TestResult_FAILED", resourceCulture);
             }
         }
         
-        internal static string TestResultLabelFourth {
+        internal static string TestResult_RUNNING {
             get {
-                return ResourceLookup.GetString("TestResult_RUNNING", resourceCulture);
+                return ResourceManager.GetString("TestResult_RUNNING", resourceCulture);
             }
         }
     }
