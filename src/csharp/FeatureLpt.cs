@@ -3,7 +3,6 @@ using System.Linq;
 namespace FeatureLpt
 {
     using System;
-    using System.Linq;
     using System.Linq.Expressions;
     using Utility;
     using Utility.Types;
@@ -25,7 +24,7 @@ namespace FeatureLpt
         
         public FeatureGenerics.DataHandler.FeatureDataHandlerBase GetDataHandler(FeatureGenerics.ViewModel.FeatureViewModel viewModel, Utility.IFeatures featureSet=null, FeatureGenerics.DataHandler.PrivilegesData privilegesData=null)
         {
-            return new LptDataHandler(((object)(viewModel)) as LptViewModel);
+            return new LptDataHandler(viewModel as LptViewModel);
         }
         
         public FeatureGenerics.Scripts.FeatureScript GetScript(string scriptId, CommLayer.ICommunicationManager commManager, object specialParametersObject=null)
@@ -85,8 +84,7 @@ namespace FeatureLpt
                 if ((data.ItemData.ContainsKey(Utility.FeatureSet.Lpt.Values) == false))
                 {
                     string errorMessage = string.Format(FeatureGenerics.FeatureGenericStrings.DataHandler_Error_WhileLoadingFeatureValues, base.FeatureId);
-                    string details = null;
-                    base.InvokeErrorMessage(errorMessage, details);
+                    base.InvokeErrorMessage(errorMessage, null);
                     return null;
                 }
                 FeatureGenerics.DataHandler.FeatureItemData Values = data.ItemData[Utility.FeatureSet.Lpt.Values];
@@ -105,8 +103,7 @@ namespace FeatureLpt
             if ((Model.IsValid == false))
             {
                 string errorMessage = string.Format(FeatureGenerics.FeatureGenericStrings.DataHandler_Error_FeatureDataIsInvalid, base.FeatureId);
-                string details = null;
-                base.InvokeErrorMessage(errorMessage, details);
+                base.InvokeErrorMessage(errorMessage, null);
                 return ret;
             }
             if ((allowSaving != false))
@@ -277,12 +274,8 @@ internal static class ViewModelChecker
         if (((viewModel.AvailableTestId.Any() == false) 
                     || (viewModel.AvailableTestId.Contains(viewModel.TestId.Value) == false)))
         {
-            {
-                viewModel.TestId.StatusMessage = FeatureLpt.Strings.L1_L2_Validator_Form_not_found;
-            }
-            {
-                viewModel.TestId.Status  = FeatureGenerics.ViewModel.ParameterStatus.Broken;
-            }
+            viewModel.TestId.StatusMessage = FeatureLpt.Strings.L1_L2_Validator_Form_not_found;
+            viewModel.TestId.Status  = FeatureGenerics.ViewModel.ParameterStatus.Broken;
         }
     }
     
@@ -295,15 +288,9 @@ internal static class ViewModelChecker
         }
         else if ((viewModel.AvailableTestId.Contains(viewModel.TestId.Value) == false))
         {
-            {
-                viewModel.TestId.Value = viewModel.AvailableTestId.First();
-            }
-            {
-                viewModel.TestId.StatusMessage = string.Empty;
-            }
-            {
-                viewModel.TestId.Status  = FeatureGenerics.ViewModel.ParameterStatus.Valid;
-            }
+            viewModel.TestId.Value = viewModel.AvailableTestId.First();
+            viewModel.TestId.StatusMessage = string.Empty;
+            viewModel.TestId.Status  = FeatureGenerics.ViewModel.ParameterStatus.Valid;
         }
     }
 }
