@@ -99,19 +99,19 @@ namespace FeatureLpt
 		{
 			var executionStatMin = LptViewModelDefaults.ExecutionStateDefaults.Keys.Min();
 			var executionStatMax = LptViewModelDefaults.ExecutionStateDefaults.Keys.Max();
-			var testIdMin = LptViewModelDefaults.TestResultDefaults.Keys.Min();
-			var testIdMax = LptViewModelDefaults.TestResultDefaults.Keys.Max();
+			var testResultMin = LptViewModelDefaults.TestResultDefaults.Keys.Min();
+			var testResultMax = LptViewModelDefaults.TestResultDefaults.Keys.Max();
 
 			((Parameter<byte>)Parameters[ParameterKeys.ExecutionStateKey]).Min = executionStatMin;
 			((Parameter<byte>)Parameters[ParameterKeys.ExecutionStateKey]).Max = executionStatMax;
 			((Parameter<byte>)Parameters[ParameterKeys.TestIdKey]).Min = 0;
 			((Parameter<byte>)Parameters[ParameterKeys.TestIdKey]).Max = 6;
-			((Parameter<byte>)Parameters[ParameterKeys.TestResultKey]).Min = testIdMin;
-			((Parameter<byte>)Parameters[ParameterKeys.TestResultKey]).Max = testIdMax;
+			((Parameter<byte>)Parameters[ParameterKeys.TestResultKey]).Min = testResultMin;
+			((Parameter<byte>)Parameters[ParameterKeys.TestResultKey]).Max = testResultMax;
 
 			((Parameter<byte>)Parameters[ParameterKeys.ExecutionStateKey]).Value = executionStatMin;
 			((Parameter<byte>)Parameters[ParameterKeys.TestIdKey]).Value = 0;
-			((Parameter<byte>)Parameters[ParameterKeys.TestResultKey]).Value = testIdMin;
+			((Parameter<byte>)Parameters[ParameterKeys.TestResultKey]).Value = testResultMin;
 		}
 	}
 }
